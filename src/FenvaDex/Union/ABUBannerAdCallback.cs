@@ -1,0 +1,25 @@
+namespace FenvaDex.Union
+{
+    public interface ABUBannerAdCallback
+    {
+        /**
+      * @param code,
+      * @param message
+      */
+        void OnError(int code, string message);
+
+
+        /**
+     * @param ad
+     */
+        void OnBannerAdLoad(ABUBannerAd ad);
+
+        /**
+        * waterfall中聚合平台无填充时的回调
+        * @param fillFailMessageInfo waterfall中聚合平台无填充的信息，尤其是waterfall中的自定义的广告平台竞价和非竞价广告，SDK不能直接返回内容，只能通过回调返回Json字符串
+        * {"info":"Gromore 的聚合方案，没有broadcast"}
+        * 其他回调，详细请查看： https://partners.pangle.cn/docs/open/cdr4y9/Unity
+        */
+        void OnWaterfallRitFillFail(string fillFailMessageInfo);
+    }
+}

@@ -1,0 +1,22 @@
+using UnityEngine;
+
+namespace FenvaDex.Union
+{
+    public interface ABUFullScreenVideoAdCallback
+    {
+        /** 请求广告失败时的回调
+     * @param code 错误码
+     * @param message 错误描述
+     */
+        void OnError(int code, string message);
+
+        /** 加载完毕后返回广告ad
+     * @param ad 视屏实体 {@link ABUFullScreenVideoAd}
+     */
+        void OnFullScreenVideoAdLoad(System.Object ad);
+
+        /** 缓存加载完成
+         */
+        void OnFullScreenVideoAdCached();
+    }
+}

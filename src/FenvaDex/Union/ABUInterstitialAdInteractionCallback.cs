@@ -1,0 +1,29 @@
+using UnityEngine;
+
+namespace FenvaDex.Union
+{
+    public interface ABUInterstitialAdInteractionCallback
+    {
+        /** 广告点击
+     */
+        void OnAdClicked();
+
+        /** 广告展示
+         */
+        void OnAdShow();
+
+        /** 广告关闭
+         */
+        void OnAdDismiss();
+
+        /** waterfall中聚合平台无填充时的回调
+         * @param fillFailMessageInfo waterfall中聚合平台无填充的信息，尤其是waterfall中的自定义的广告平台竞价和非竞价广告，SDK不能直接返回内容，只能通过回调返回Json字符串
+         * {"info":"Gromore 的聚合方案，没有Pangle"}
+         * 其他回调，详细请查看： https://partners.pangle.cn/docs/open/cdr4y9/Unity
+         */
+        void OnWaterfallRitFillFail(string fillFailMessageInfo);
+
+        //广告展示失败
+        void OnAdShowFailed(int errcode, string errorMsg);
+    }
+}

@@ -1,0 +1,9 @@
+namespace FenvaDex.Union
+{
+    public enum BUAdSDKLogLevel
+    {
+        BUAdSDKLogLevelNone = 0,
+        BUAdSDKLogLevelError=1,
+        BUAdSDKLogLevelDebug =2
+    }
+}
