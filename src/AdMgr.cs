@@ -59,7 +59,7 @@ public class AdMgr : MonoSingleton<AdMgr>
         _splashAd.LoadAndShowExpressSplashAdHot(closeAction);
     }
 
-    public void ShowRewardAd(System.Action succeedAction, System.Action<string> otherAction = null)
+    public void ShowRewardAd(System.Action succeedAction = null, System.Action<string> otherAction = null)
     {
         if (!ConfigInfo.Advertising)
         {
@@ -84,7 +84,7 @@ public class AdMgr : MonoSingleton<AdMgr>
         _feedAd.ShowExpressFeedAd(showPosRatioForTop);
     }
     
-    public void ShowFullAd(System.Action closeCallBack)
+    public void ShowFullAd(System.Action closeCallBack = null)
     {
         if (!ConfigInfo.Advertising)
         {

@@ -1,4 +1,5 @@
 using System;
+using Script;
 using Script.Mgr;
 using UnityEngine;
 

@@ -93,7 +93,7 @@ public class AudioMgr : MonoSingleton<AudioMgr>
         
         DBMgr.MusicTable nowMusicDic = MonoSingleton<DBMgr>.Inst.GetLevelMusicTable(level);
         
-        new HTTPRequest(new Uri(nowMusicDic.play_url), HTTPMethods.Get, (originalRequest, response) =>
+        new HTTPRequest(new Uri(HttpHandler.ResServerUrl + nowMusicDic.play_url), HTTPMethods.Get, (originalRequest, response) =>
         {
             if (response == null)
             {

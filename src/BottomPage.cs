@@ -29,7 +29,7 @@ public class BottomPage : MonoBehaviourContext
         Messenger.AddListener("MSG_ConfigInitOver", () => { TaskBtnActive = Script.ConfigInfo.Advertising; });
     }
 
-    public void ChangeMainPage(object[] objs)
+    public void ChangeMainPage(params object[] objs)
     {
         int index = (int)objs[0];
         

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using AISBridge;
-using AppVersion;
 using FenvaDex.Union;
 using Game.Mgr;
 using Script.Mgr;

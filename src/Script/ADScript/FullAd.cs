@@ -1,6 +1,4 @@
 using System.Runtime.CompilerServices;
-using AISBridge;
-using AppVersion;
 using FenvaDex.Union;
 using Game.Mgr;
 using Script.Mgr;

@@ -1,5 +1,3 @@
-using AISBridge;
-using AppVersion;
 using FenvaDex.Union;
 using Game.Mgr;
 using Script.Mgr;

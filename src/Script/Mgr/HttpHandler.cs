@@ -14,6 +14,7 @@ namespace Script.Mgr
     {
         public static string TestServerUrl = "http://question-api-test.example";
         public static string ServerUrl = "https://question-api.example";
+        public static string ReportUrl = "https://report-api.example/adRequest/questionReportCpm";
 
         public static string ResServerUrl = "http://resource.example/answer/";
         public static string AESKey = "YOUR_AES_KEY";
@@ -154,7 +155,7 @@ namespace Script.Mgr
                 PlayerPrefs.SetString("deviceId", deviceId);
             }
             fieldDic.Add("deviceId", deviceId);
-            var req = new HTTPRequest(new Uri("https://report-api.example/adRequest/questionReportCpm"), HTTPMethods.Post);
+            var req = new HTTPRequest(new Uri(ReportUrl), HTTPMethods.Post);
             req.SetHeader("Content-Type", "application/json; charset=UTF-8");
             foreach (var item in fieldDic.Keys.ToList())
             {
