@@ -96,6 +96,6 @@ public class AdMgr : MonoSingleton<AdMgr>
     
     public void ShowHalfAd(System.Action closeCallBack = null)
     {
-        _interstitalAd.ShowInterstitalAd(closeCallBack);
+        _interstitalAd?.ShowInterstitalAd(closeCallBack);
     }
 }

@@ -167,7 +167,7 @@ public class MyPage : MonoBehaviourContext
             for (int i = 0; i < WithdrawItemCollection.Count; i++)
             {
                 WithdrawItem item = WithdrawItemCollection.GetItem(i);
-                if (item.ImageIndex != 3)
+                if (item.ImageIndex != 2)
                 {
                     item.SetImageIndex(1);
                     nowSelectIndex = item.PositionIndex;

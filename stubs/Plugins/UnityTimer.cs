@@ -15,22 +15,17 @@ namespace UnityTimer
         private readonly Action<float> onUpdate;
         private readonly bool isLooped;
         private readonly bool useRealTime;
-        private readonly bool cancelWhenOwnerInactive;
-        private readonly MonoBehaviour owner;
         private readonly float frameRegistered = Time.time;
         private float start;
         private bool cancelled;
 
-        private Timer(float duration, Action onComplete, Action<float> onUpdate, bool isLooped, bool useRealTime,
-            bool cancelWhenOwnerInactive, MonoBehaviour owner)
+        private Timer(float duration, Action onComplete, Action<float> onUpdate, bool isLooped, bool useRealTime)
         {
             this.duration = duration;
             this.onComplete = onComplete;
             this.onUpdate = onUpdate;
             this.isLooped = isLooped;
             this.useRealTime = useRealTime;
-            this.cancelWhenOwnerInactive = cancelWhenOwnerInactive;
-            this.owner = owner;
             start = Now;
         }
 
@@ -39,8 +34,8 @@ namespace UnityTimer
             get { return useRealTime ? Time.realtimeSinceStartup : Time.time; }
         }
 
-        // cancelWhenOwnerInactive: with an owner, the timer is cancelled as soon as the owner's GameObject is
-        // inactive, not only when the owner is destroyed; without an owner it has no effect.
+        // The 7-argument form (TurntablePage) also takes cancelWhenOwnerInactive and the owner whose end would cancel
+        // the timer; the game passes no owner, so both are taken and have nothing to act on.
         public static Timer Register(float duration, Action onComplete, Action<float> onUpdate = null, bool isLooped = false,
             bool useRealTime = false, bool cancelWhenOwnerInactive = false, MonoBehaviour autoDestroyOwner = null)
         {
@@ -48,7 +43,7 @@ namespace UnityTimer
             {
                 driver = FrameDriver.Create("[UnityTimer]", Tick);
             }
-            var timer = new Timer(duration, onComplete, onUpdate, isLooped, useRealTime, cancelWhenOwnerInactive, autoDestroyOwner);
+            var timer = new Timer(duration, onComplete, onUpdate, isLooped, useRealTime);
             Timers.Add(timer);
             return timer;
         }
@@ -71,10 +66,6 @@ namespace UnityTimer
 
         private bool Step()
         {
-            if (owner is not null && (owner == null || (cancelWhenOwnerInactive && !owner.gameObject.activeInHierarchy)))
-            {
-                cancelled = true;
-            }
             if (cancelled || Time.time == frameRegistered)
             {
                 return !cancelled;

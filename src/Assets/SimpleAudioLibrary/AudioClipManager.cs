@@ -438,6 +438,12 @@ namespace Assets.SimpleAudioLibrary
                         n = 1;
                     }
                 }
+
+                // The last bucket has no next one to move on to, so its mean is written here.
+                if (n > 0)
+                {
+                    output[j] = o / n;
+                }
             }
 
             if (source.channels == 1)
