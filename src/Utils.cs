@@ -26,7 +26,10 @@ public static class Utils
     /// </summary>
     public static string IntToTime(int seconds)
     {
-        if (seconds < 0) seconds = 0;
+        if (seconds < 0)
+        {
+            seconds = 0;
+        }
         return string.Format("{0:00}:{1:00}", seconds / 60, seconds % 60);
     }
 
@@ -57,11 +60,17 @@ public static class Utils
     /// </summary>
     public static int FilterPoint(int point, int addPoint, int reward)
     {
-        if (pointArray == null || timesArray == null) return reward;
+        if (pointArray == null || timesArray == null)
+        {
+            return reward;
+        }
         var step = -1;
         for (var i = 0; i < pointArray.Count && i < timesArray.Count; i++)
         {
-            if ((long)point + addPoint >= pointArray[i]) step = i;
+            if ((long)point + addPoint >= pointArray[i])
+            {
+                step = i;
+            }
         }
         return step < 0 ? reward : Mathf.CeilToInt(reward * timesArray[step]);
     }
