@@ -38,11 +38,11 @@ public static class Program
 
     public static int Main(string[] args)
     {
-        var server = Setting(args, "--server", "GAME_SERVER", "http://127.0.0.1:5080").TrimEnd('/');
+        var server = Setting(args, "--server", "http://127.0.0.1:5080").TrimEnd('/');
         HttpHandler.ServerUrl = server;
         HttpHandler.ResServerUrl = server + "/answer/";
         HttpHandler.ReportUrl = server + "/adRequest/questionReportCpm";
-        Engine.SetDataPath(Path.GetFullPath(Setting(args, "--data", "GAME_DATA", "data")));
+        Engine.SetDataPath(Path.GetFullPath(Setting(args, "--data", "data")));
 
         BuildScene();
 
@@ -96,10 +96,10 @@ public static class Program
         }
     }
 
-    private static string Setting(string[] args, string option, string variable, string fallback)
+    private static string Setting(string[] args, string option, string fallback)
     {
         var i = Array.IndexOf(args, option);
-        return i >= 0 && i + 1 < args.Length ? args[i + 1] : Environment.GetEnvironmentVariable(variable) ?? fallback;
+        return i >= 0 && i + 1 < args.Length ? args[i + 1] : fallback;
     }
 
     private static void Run(string[] parts)

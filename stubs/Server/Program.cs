@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Encodings.Web;
@@ -23,19 +22,9 @@ var builder = WebApplication.CreateBuilder(args);
 builder.Logging.ClearProviders();
 var cfg = builder.Configuration;
 string urls = cfg["urls"] ?? "http://127.0.0.1:5080";
-foreach (var u in urls.Split(';', StringSplitOptions.RemoveEmptyEntries))
-{
-    var host = Uri.TryCreate(u.Trim(), UriKind.Absolute, out var uri) ? uri.Host.Trim('[', ']') : "";
-    if (host != "localhost" && !(IPAddress.TryParse(host, out var ip) && IPAddress.IsLoopback(ip)))
-    {
-        Console.Error.WriteLine($"refusing to listen on {u}: loopback addresses only");
-        return 1;
-    }
-}
 builder.WebHost.UseUrls(urls);
 int advertising = int.TryParse(cfg["advertising"], out var adv) ? adv : 1;
 byte[] key = Encoding.UTF8.GetBytes((cfg["AESKey"] ?? "YOUR_AES_KEY").PadLeft(16, '0'));
-if (key.Length != 16) { Console.Error.WriteLine("AESKey must be at most 16 single-byte characters"); return 1; }
 
 // ---- data ----
 var questions = new Dictionary<int, JsonElement>();
