@@ -259,6 +259,9 @@ public class MyPage : MonoBehaviourContext
                 {
                     NetworkLoadingPage.Inst.ClosePanel();
                     item.SetImageIndex(3);
+                    UserInfo.GetUserInfo().SurplusMoney = token.Value<int>("point");
+                    SetSurplusText();
+                    Messenger.Broadcast("MSG_UpdateUI");
                     Utils.ShowAndroidToast("提现成功");
 
                 }, () =>

@@ -120,6 +120,12 @@ public class TurntablePage : MonoSingleton<TurntablePage>
     /// </summary>
     public void CloseOnclick()
     {
+        if (_timer != null)
+        {
+            _timer.Cancel();
+            _timer = null;
+        }
+
         OffsetGo.SetActive(false);
         AdMgr.Inst.ShowHalfAd();
         Messenger.Broadcast("MSG_AddPointUpdateUI");

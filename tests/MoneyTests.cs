@@ -26,7 +26,15 @@ public class MoneyTests
         return game.Output.Substring(at, end - at);
     }
 
-    private static int Gold(string show) => int.Parse(Regex.Match(show, @"GoldText = (\d+)").Groups[1].Value);
+    // Receives the first task on tab 2 (after the carve-up) once the server has answered.
+    private static void ReceiveTask(Proc game)
+    {
+        var at = game.Output.Length;
+        game.Send("item TaskPage.TaskItemCollection 1 RewardOnclick");
+        game.WaitFor("/task/receiveQuestionTaskPoint", at);
+    }
+
+    private static int Gold(string show, string text = "GoldText") => int.Parse(Regex.Match(show, text + @" = (\d+)").Groups[1].Value);
 
     private static string Toast(string text) => "Toast.makeText(com.unity3d.player.UnityPlayer.currentActivity, " + text + ", 0)";
 
@@ -96,33 +104,62 @@ public class MoneyTests
     }
 
     [Fact]
-    public void TasksShowServerProgressAndAReachedTaskPaysThenTheNextTargetIsAppended()
+    public void TasksShowServerProgressAndAReachedTaskPaysThenTheNextTargetIsAppendedAlsoAfterARestart()
     {
         using (var server = new Server())
-        using (var game = GameRun.Start(server))
         {
-            game.Send(GameRun.ToAnswerPage.Split('\n'));
-            var list = Show(game, "click BottomPage.ChangeMainPage 2");
-            Assert.Contains("TitleText=答题瓜分<color=red>100</color>万金币 ProgressCountText=<color=red>0</color>/1000 CanReceive=False", list);
-            Assert.Contains("TaskItemCollection[1] Progress=0 RewardCountText=×0.50元 TitleText=累计答对<color=red>10</color>道题 ProgressCountText=<color=red>0</color>/10 CanReceive=False", list);
-            Assert.Contains("TitleText=累计答对<color=red>30</color>道题", list);
-            game.Send("click BottomPage.ChangeMainPage 1");
-            AnswerRight(game, 0, 10);
-            var reached = Show(game, "wait 0.6", "click BottomPage.ChangeMainPage 2");
-            Assert.Contains("ProgressCountText=<color=red>10</color>/10 CanReceive=True", reached);
-            Assert.Contains("ProgressCountText=<color=red>10</color>/20 CanReceive=False", reached);
-            var at = game.Output.Length;
-            game.Send("item TaskPage.TaskItemCollection 1 RewardOnclick");
-            game.WaitFor("/task/receiveQuestionTaskPoint", at);
-            var paid = Show(game);
-            Assert.Matches(@"\[GetRewardPage\]\s+OffsetActive = True[^\[]*RewardCountText = \+0.50元\s+CashText = 5000金币≈0.50元\s+ActiveType = 2", paid);
-            Assert.DoesNotContain("/10 ", paid);
-            Assert.Contains("TaskItemCollection[3] Progress=0.25 RewardCountText=×0.50元 TitleText=累计答对<color=red>40</color>道题", paid);
-            var closed = Show(game, "click GetRewardPage.CloseOnclick", "wait 0.6");
-            Assert.Contains("[AD] show interstitial", closed);
-            Assert.DoesNotContain("[GetRewardPage]", closed);
-            Assert.Equal(Gold(reached) + 5000, Gold(closed));
-            Assert.Contains("POST /task/receiveQuestionTaskPoint totalNum=10", server.Output);
+            var data = GameRun.NewDataFolder();
+            using (var game = GameRun.Start(server, data))
+            {
+                game.Send(GameRun.ToAnswerPage.Split('\n'));
+                var list = Show(game, "click BottomPage.ChangeMainPage 2");
+                Assert.Contains("TitleText=答题瓜分<color=red>100</color>万金币 ProgressCountText=<color=red>0</color>/1000 CanReceive=False", list);
+                Assert.Contains("TaskItemCollection[1] Progress=0 RewardCountText=×0.50元 TitleText=累计答对<color=red>10</color>道题 ProgressCountText=<color=red>0</color>/10 CanReceive=False", list);
+                Assert.Contains("TitleText=累计答对<color=red>30</color>道题", list);
+                game.Send("click BottomPage.ChangeMainPage 1");
+                AnswerRight(game, 0, 10);
+                var reached = Show(game, "wait 0.6", "click BottomPage.ChangeMainPage 2");
+                Assert.Contains("ProgressCountText=<color=red>10</color>/10 CanReceive=True", reached);
+                Assert.Contains("ProgressCountText=<color=red>10</color>/20 CanReceive=False", reached);
+                ReceiveTask(game);
+                var paid = Show(game);
+                Assert.Matches(@"\[GetRewardPage\]\s+OffsetActive = True[^\[]*RewardCountText = \+0.50元\s+CashText = 5000金币≈0.50元\s+ActiveType = 2", paid);
+                Assert.DoesNotContain("/10 ", paid);
+                Assert.Contains("TaskItemCollection[3] Progress=0.25 RewardCountText=×0.50元 TitleText=累计答对<color=red>40</color>道题", paid);
+                var closed = Show(game, "click GetRewardPage.CloseOnclick", "wait 0.6");
+                Assert.Contains("[AD] show interstitial", closed);
+                Assert.DoesNotContain("[GetRewardPage]", closed);
+                Assert.Equal(Gold(reached) + 5000, Gold(closed));
+                Assert.Contains("POST /task/receiveQuestionTaskPoint totalNum=10", server.Output);
+                // tasks 20 and 30 received too
+                game.Send("click BottomPage.ChangeMainPage 1");
+                AnswerRight(game, 10, 30);
+                game.Send("wait 0.6", "click BottomPage.ChangeMainPage 2");
+                for (var i = 0; i < 2; i++)
+                {
+                    ReceiveTask(game);
+                    game.Send("click GetRewardPage.CloseOnclick", "wait 0.6");
+                }
+                game.Finish();
+                Assert.Contains("POST /task/receiveQuestionTaskPoint totalNum=30", server.Output);
+            }
+            using (var game = GameRun.Start(server, data))
+            {
+                // after a restart the server lists the next targets past the received ones
+                game.Send("wait 3", "click SignPage.CloseOnclick", "wait 1.5");
+                var list = Show(game, "click BottomPage.ChangeMainPage 2");
+                Assert.Matches(@"TaskItemCollection\[1\] Progress=0.75 RewardCountText=\S+ TitleText=累计答对<color=red>40</color>道题 ProgressCountText=<color=red>30</color>/40", list);
+                Assert.Matches(@"TaskItemCollection\[2\] Progress=0.6 RewardCountText=\S+ TitleText=累计答对<color=red>50</color>道题", list);
+                Assert.Matches(@"TaskItemCollection\[3\] Progress=0.5 RewardCountText=\S+ TitleText=累计答对<color=red>60</color>道题", list);
+                game.Send("click BottomPage.ChangeMainPage 1");
+                AnswerRight(game, 30, 40);
+                game.Send("wait 0.6", "click BottomPage.ChangeMainPage 2");
+                ReceiveTask(game);
+                var paid = Show(game);
+                Assert.Matches(@"\[GetRewardPage\]\s+OffsetActive = True", paid);
+                Assert.Contains("TitleText=累计答对<color=red>70</color>道题", paid);
+            }
+            Assert.Contains("POST /task/receiveQuestionTaskPoint totalNum=40", server.Output);
         }
     }
 
@@ -133,6 +170,7 @@ public class MoneyTests
         {
             var data = GameRun.NewDataFolder();
             string first;
+            int left;
             using (var game = GameRun.Start(server, data))
             {
                 game.Send(GameRun.ToAnswerPage.Split('\n'));
@@ -162,10 +200,13 @@ public class MoneyTests
                 game.WaitFor(Toast("需满足累计答对5道题"), at);
                 game.Send("click BottomPage.ChangeMainPage 1");
                 AnswerRight(game, 1, 5);
+                left = Gold(Show(game, "wait 0.6", "click BottomPage.ChangeMainPage 3"), "UserSurplusText") - 3000;
                 at = game.Output.Length;
-                game.Send("click BottomPage.ChangeMainPage 3", "click MyPage.WithdrawalBtnOnclick");
+                game.Send("click MyPage.WithdrawalBtnOnclick");
                 game.WaitFor(Toast("提现成功"), game.WaitFor("[AD] show reward video", at));
-                Assert.Contains("WithdrawItemCollection[0] ImageIndex=2 WithdrawCountText=0.3元", Show(game));
+                var withdrawn = Show(game);
+                Assert.Contains("WithdrawItemCollection[0] ImageIndex=2 WithdrawCountText=0.3元", withdrawn);
+                Assert.Equal((left, left), (Gold(withdrawn), Gold(withdrawn, "UserSurplusText")));
                 game.Send("click MyPage.WithdrawalBtnOnclick");
                 game.WaitFor(Toast("该档位金额已经体现过"), at);
                 Assert.DoesNotContain(Toast("余额不足"), game.Output);
@@ -175,6 +216,7 @@ public class MoneyTests
             var again = GameRun.Play(server, data, "wait 3", "click SignPage.CloseOnclick", "wait 1.5", "click BottomPage.ChangeMainPage 3", "wait 1", "show");
             Assert.Contains("WithdrawItemCollection[0] ImageIndex=2", again);
             Assert.Contains("WithdrawItemCollection[1] ImageIndex=0", again);
+            Assert.Equal((left, left), (Gold(again), Gold(again, "UserSurplusText")));
         }
     }
 
@@ -227,6 +269,10 @@ public class MoneyTests
                 {
                     Assert.Matches("MyTaskOpportunityItem\\(Clone\\)/TimerText: 可以提现" + Regex.Escape(chance.Groups[1].Value) + "元", Show(game, "wait 0.3"));
                 }
+                // the close button stops a turntable's countdown, which would else close the next turntable
+                var next = Show(game, "click TurntablePage.CloseOnclick", "click TurntablePage.OpenPanel 2", "click TurntablePage.CloseOnclick",
+                    "click TurntablePage.OpenPanel 60", "wait 2.5");
+                Assert.Contains("[TurntablePage]", next);
             }
             Assert.Contains("POST /turntable/draw", server.Output);
         }

@@ -129,6 +129,12 @@ int ContinuityDays(Player p)
     return p.LastSign == today.AddDays(-1) && p.Streak < signPoints.Length ? p.Streak : 0;
 }
 int PacketStatus(Packet k) => k.Left <= 0 ? -1 : k.OpenAt > DateTimeOffset.UtcNow ? 2 : 1;
+// fixed tasks by table; tasks the client appends by its size rule
+int TaskReward(int total)
+{
+    int reward = fixedTasks.Where(t => t.total == total).Select(t => t.reward).FirstOrDefault();
+    return reward > 0 ? reward : total < 100 ? 5000 : total < 200 ? 3000 : total < 500 ? 1500 : 500;
+}
 int IntField(Dictionary<string, string> f, string name) =>
     int.TryParse(f.GetValueOrDefault(name), out var v) ? v : throw new Refusal($"bad {name}");
 
@@ -305,8 +311,14 @@ Api("/task/getTaskList", [], (p, f, r) =>
 {
     var list = new List<object>();
     if (!p.CarveUpTaken) list.Add(new { totalNum = carveTotal, completeNum = p.Correct, rewardPoint = carveShown });
-    foreach (var t in fixedTasks.Where(t => !p.TasksTaken.Contains(t.total)))
-        list.Add(new { totalNum = t.total, completeNum = p.Correct, rewardPoint = t.reward });
+    // the first open targets of the chain that the client appends (TaskPage.AddTask): +10 under 100, +20 under 300, +120 after
+    int open = 0;
+    for (int total = 10; open < fixedTasks.Length; total += total < 100 ? 10 : total < 300 ? 20 : 120)
+    {
+        if (p.TasksTaken.Contains(total)) continue;
+        list.Add(new { totalNum = total, completeNum = p.Correct, rewardPoint = TaskReward(total) });
+        open++;
+    }
     return list;
 });
 
@@ -316,10 +328,7 @@ Api("/task/receiveQuestionTaskPoint", ["totalNum"], (p, f, r) =>
     if (total <= 0) throw new Refusal("bad totalNum");
     if (p.Correct < total) throw new Refusal("task not complete");
     if (!p.TasksTaken.Add(total)) throw new Refusal("task reward already received");
-    // fixed tasks by table; tasks the client appends (TaskPage.AddTask) by its size rule
-    int reward = fixedTasks.Where(t => t.total == total).Select(t => t.reward).FirstOrDefault();
-    if (reward == 0) reward = total < 100 ? 5000 : total < 200 ? 3000 : total < 500 ? 1500 : 500;
-    return EarnedWithSecret(p, Scale(p.Point, reward));
+    return EarnedWithSecret(p, Scale(p.Point, TaskReward(total)));
 });
 
 Api("/point/receiveCarveUpPoint", [], (p, f, r) =>
