@@ -70,7 +70,7 @@ public class AudioMgr : MonoSingleton<AudioMgr>
         if (audioClipDic.Count < 5)
         {
             var list = audioClipDic.Keys.ToList();
-            int nextLevel = list[0];
+            int nextLevel = list.Count > 0 ? list[0] : UserInfo.GetUserInfo().NowLevel;
             for (int i = 0; i < 10; i++)
             {
                 nextLevel++;
@@ -123,11 +123,13 @@ public class AudioMgr : MonoSingleton<AudioMgr>
                     loadingLevel.Remove(level);
                     LoadFailDic.Remove(level);
                     Debug.Log("音乐加载失败，请检查网络");
+                    DisconnectionPage.Inst.OpenPanel(() => DownMusic(level));
                     return;
                 }
                 LoadFailDic[level] += 1;
                 loadingLevel.Remove(level);
                 DownMusic(level);
+                return;
             }
             loadingLevel.Remove(level);
             CheckLoadMusic();

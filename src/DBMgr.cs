@@ -44,7 +44,7 @@ public class DBMgr : MonoSingleton<DBMgr>
 
     public MusicTable GetLevelMusicTable(int level)
     {
-        return musicTables[level];
+        return musicTables[level % musicTables.Count];
     }
 
     public class RandomUser

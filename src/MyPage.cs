@@ -85,7 +85,10 @@ public class MyPage : MonoBehaviourContext
                             WithdrawItemCollection.GetItem(j).SetHide(true);
                         }
                 }
+                if (nowSelectIndex < WithdrawItemCollection.Count)
+                {
                     SetDesc(WithdrawItemCollection.GetItem(nowSelectIndex));
+                }
            
             }
 

@@ -91,11 +91,11 @@ public class TaskPage : MonoBehaviourContext
             {
                 taskItem.TitleText = string.Format("累计答对<color=red>{0}</color>道题", totalNum);
                 taskItem.SetReward(rewardPoint);
+                taskItem.OpportunityActive = JudgeOpportunity();
             }
 
             taskItem.SetProgress(completeNum, totalNum);
             taskItem.OnclickCallBack = ItemGetReward;
-            taskItem.OpportunityActive = JudgeOpportunity();
 
             TaskItemCollection.Add(taskItem);
 

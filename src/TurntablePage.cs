@@ -58,12 +58,14 @@ public class TurntablePage : MonoSingleton<TurntablePage>
         OffsetGo.SetActive(true);
         TurnGo.SetActive(true);
         RewardGo.SetActive(false);
+        RewardBtnText.text = "";
 
         for (int i = 0; i < Items.Length; i++)
         {
             Items[i].SetBg(0);
         }
 
+        _timer?.Cancel();
         _timer = Timer.Register(timer, ClosePanel, (f) =>
         {
             int countDown = Mathf.CeilToInt(timer - f);

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -162,6 +165,61 @@ public class StreakBonusTests
             // The percent's format ("10%" or "10 %") follows the culture.
             Assert.StartsWith("连对<color=#ECB011> X" + streak + " </color>加成<color=#ECB011> " + percent, page.AdditionText);
             Assert.EndsWith("</color>（" + bonus + "）", page.AdditionText);
+        }
+    }
+}
+
+// The question audio's download (jobs 2 and 22), with the game's AudioMgr driven in this process against the server stand-in.
+[Collection("InProcess")]
+public class QuestionAudioTests
+{
+    [Fact]
+    public void AFailingDownloadIsRetriedOnceAtATimeThenOffersAReconnectAndTheLastCachedOrAPastTheTableLevelStillLoads()
+    {
+        using (var server = new Server())
+        {
+            UnityEngine.Engine.SetDataPath(GameRun.NewDataFolder());
+            var scene = new UnityEngine.GameObject("Scene");
+            scene.SetActive(false);
+            var db = scene.AddComponent<DBMgr>();
+            db.MusicTablesJson = new UnityEngine.TextAsset(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "MusicTables.json")));
+            db.RandomUsersJson = new UnityEngine.TextAsset("[]");
+            var audio = scene.AddComponent<AudioMgr>();
+            audio.QuestionAudioSource = scene.AddComponent<UnityEngine.AudioSource>();
+            var disconnection = scene.AddComponent<DisconnectionPage>();
+            disconnection.OffsetGo = new UnityEngine.GameObject("Offset");
+            scene.SetActive(true);
+            var cache = (Dictionary<int, UnityEngine.AudioClip>) typeof(AudioMgr)
+                .GetField("audioClipDic", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(audio);
+            var cached = UnityEngine.AudioClip.Create("cached", 1, 1, 8000, false);
+            var loaded = 0;
+
+            // level 4 cached, level 5's audio answered with 404: five tries, one after another, then the reconnect page
+            Script.Mgr.HttpHandler.ResServerUrl = server.Url + "/gone/";
+            cache[4] = cached;
+            audio.LoadMusic(5, () => loaded++);
+            MoneyRuleTests.Run(1.5);
+            Assert.Equal(5, Regex.Matches(server.Output, "GET /gone/").Count);
+            Assert.True(disconnection.OffsetGo.activeSelf);
+            Assert.Equal(0, loaded);
+            Script.Mgr.HttpHandler.ResServerUrl = server.Url + "/answer/";
+            disconnection.ReconnectionOnclick();
+            MoneyRuleTests.Run(1.5);
+            Assert.Equal(1, loaded);
+            Assert.True(audio.IsLoadDone);
+            Assert.NotNull(audio.QuestionAudioSource.clip);
+
+            // the last question of the table, the only cached clip: taken, and the next level starts the table again
+            cache.Clear();
+            cache[GameRun.Questions.Count - 1] = cached;
+            UserInfo.GetUserInfo().NowLevel = GameRun.Questions.Count - 1;
+            audio.LoadMusic(GameRun.Questions.Count - 1, () => loaded++);
+            Assert.Equal(2, loaded);
+            Assert.Same(cached, audio.QuestionAudioSource.clip);
+            MoneyRuleTests.Run(1);
+            Assert.Contains(GameRun.Questions.Count, cache.Keys);
+            UnityEngine.Object.Destroy(scene);
+            UnityEngine.Engine.Frame();
         }
     }
 }

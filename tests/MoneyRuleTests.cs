@@ -26,7 +26,7 @@ public class MoneyRuleTests
         target.GetType().GetMethod(method, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, null);
     }
 
-    private static void Run(double seconds)
+    internal static void Run(double seconds)
     {
         var clock = Stopwatch.StartNew();
         do

@@ -273,6 +273,8 @@ public class MoneyTests
                 var next = Show(game, "click TurntablePage.CloseOnclick", "click TurntablePage.OpenPanel 2", "click TurntablePage.CloseOnclick",
                     "click TurntablePage.OpenPanel 60", "wait 2.5");
                 Assert.Contains("[TurntablePage]", next);
+                // opening it again replaces the running countdown
+                Assert.Contains("[TurntablePage]", Show(game, "click TurntablePage.OpenPanel 2", "click TurntablePage.OpenPanel 60", "wait 2.5"));
             }
             Assert.Contains("POST /turntable/draw", server.Output);
         }
