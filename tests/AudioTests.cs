@@ -61,7 +61,21 @@ public class AudioTests
             Assert.Equal((2, 22050, 11025), (c.channels, c.frequency, c.samples));
             Assert.Equal(sine[2001], Data(c)[2001], 3);
         }
-        Assert.False(File.Exists(Path.Combine(dir, "temp.wav")));
+
+        // two byte loads of one type running at once each get their own clip
+        var quiet = Clip(2, 22050, sine.Select(s => s / 2).ToArray());
+        var both = new AudioClip[2];
+        var first = AudioClipManager.LoadAsync(clip.SaveToWav(), AudioType.WAV, (ok, error, c) => both[0] = c);
+        var second = AudioClipManager.LoadAsync(quiet.SaveToWav(), AudioType.WAV, (ok, error, c) => both[1] = c);
+        first.MoveNext();
+        second.MoveNext();
+        Drain((IEnumerator) first.Current);
+        Drain(first);
+        Drain((IEnumerator) second.Current);
+        Drain(second);
+        Assert.Equal(sine[2001], Data(both[0])[2001], 3);
+        Assert.Equal(sine[2001] / 2, Data(both[1])[2001], 3);
+        Assert.Empty(Directory.GetFiles(dir, "temp*"));
 
         using (var file = TagLib.File.Create(mp3))
         {
@@ -75,7 +89,7 @@ public class AudioTests
         Assert.All(fromMp3, c => Assert.Equal((2, 22050), (c.channels, c.frequency)));
         Assert.All(fromMp3, c => Assert.InRange(c.samples, 11025, 11025 + 3 * 1152));
         Assert.InRange(Data(fromMp3[1]).Max(), 0.4f, 0.6f);
-        Assert.False(File.Exists(Path.Combine(dir, "temp.mp3")));
+        Assert.Empty(Directory.GetFiles(dir, "temp*"));
 
         var copy = AudioClipManager.Copy(clip);
         Assert.NotSame(clip, copy);
@@ -201,6 +215,10 @@ public class AudioTests
         var half = AudioClipManager.SetSampleRate(stereo, 4);
         Assert.Equal((4, 2, 4), (half.samples, half.channels, half.frequency));
         Assert.Equal(new[] { 0.5f, 10.5f, 2.5f, 12.5f, 4.5f, 14.5f, 6.5f, 16.5f }, Data(half));
+        // upsampled, each frame fills the outputs up to the next one's
+        var twice = AudioClipManager.SetSampleRate(half, 8);
+        Assert.Equal((8, 2, 8), (twice.samples, twice.channels, twice.frequency));
+        Assert.Equal(new[] { 0.5f, 10.5f, 0.5f, 10.5f, 2.5f, 12.5f, 2.5f, 12.5f, 4.5f, 14.5f, 4.5f, 14.5f, 6.5f, 16.5f, 6.5f, 16.5f }, Data(twice));
 
         var fast = AudioClipManager.SetSpeed(stereo, 2.5f);
         Assert.Equal((3, 2, 8), (fast.samples, fast.channels, fast.frequency));

@@ -89,9 +89,10 @@ namespace Assets.SimpleAudioLibrary
                 throw new NotSupportedException("Unsupported format.");
             }
 
-            // The name is "temp" plus the extension mapped to the type, e.g. temp.wav for
-            // AudioType.WAV, so the path-based Load derives the same type back from it.
-            var path = Path.Combine(Application.persistentDataPath, "temp" + SupportedFormats.Single(i => i.Value == type).Key);
+            // The name is "temp", a new GUID and the extension mapped to the type, e.g. temp<guid>.wav
+            // for AudioType.WAV, so the path-based Load derives the same type back from it and no
+            // other load shares the file.
+            var path = Path.Combine(Application.persistentDataPath, "temp" + Guid.NewGuid().ToString("N") + SupportedFormats.Single(i => i.Value == type).Key);
 
             File.WriteAllBytes(path, binary);
 
@@ -174,7 +175,7 @@ namespace Assets.SimpleAudioLibrary
                 throw new NotSupportedException("Unsupported format.");
             }
 
-            var path = Path.Combine(Application.persistentDataPath, "temp" + SupportedFormats.Single(i => i.Value == type).Key);
+            var path = Path.Combine(Application.persistentDataPath, "temp" + Guid.NewGuid().ToString("N") + SupportedFormats.Single(i => i.Value == type).Key);
 
             File.WriteAllBytes(path, binary);
 
@@ -431,16 +432,20 @@ namespace Assets.SimpleAudioLibrary
                     else
                     {
                         // When x moves on, the finished bucket's mean is written, e.g. output[0] =
-                        // (input[0]+input[1])/2, and a new bucket starts with the current sample.
-                        output[j] = o / n;
-                        j = x;
+                        // (input[0]+input[1])/2, also to the outputs that x skipped when upsampling,
+                        // and a new bucket starts with the current sample.
+                        for (; j < x; j++)
+                        {
+                            output[j] = o / n;
+                        }
                         o = input[i];
                         n = 1;
                     }
                 }
 
-                // The last bucket has no next one to move on to, so its mean is written here.
-                if (n > 0)
+                // The last bucket has no next one to move on to, so its mean is written here, to the
+                // end of the output.
+                for (; n > 0 && j < output.Length; j++)
                 {
                     output[j] = o / n;
                 }
