@@ -16,13 +16,18 @@ public sealed class Proc : IDisposable
     private readonly Process process;
     private readonly StringBuilder output = new StringBuilder();
 
-    public Proc(string dll, string args)
+    // locale: the device's locale (LC_ALL), e.g. de_DE.UTF-8; the machine's unless given.
+    public Proc(string dll, string args, string locale = null)
     {
         var info = new ProcessStartInfo("dotnet", "\"" + dll + "\" " + args)
         {
             RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true,
             StandardOutputEncoding = Encoding.UTF8, StandardErrorEncoding = Encoding.UTF8
         };
+        if (locale != null)
+        {
+            info.Environment["LC_ALL"] = locale;
+        }
         process = new Process { StartInfo = info };
         process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
         process.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
@@ -131,9 +136,9 @@ public static class GameRun
     public static string NewDataFolder() => Directory.CreateTempSubdirectory("game-data").FullName;
 
     // Starts the example host against server, on a data folder (a new one unless given).
-    public static Proc Start(Server server, string data = null)
+    public static Proc Start(Server server, string data = null, string locale = null)
     {
-        return new Proc(Bin("host", "Host.dll"), "--server " + server.Url + " --data \"" + (data ?? NewDataFolder()) + "\"");
+        return new Proc(Bin("host", "Host.dll"), "--server " + server.Url + " --data \"" + (data ?? NewDataFolder()) + "\"", locale);
     }
 
     // Runs the host through the commands (one a line, as typed) and returns all that it printed.

@@ -128,12 +128,17 @@ public class ServiceTests
         }
     }
 
-    [Fact]
-    public void AdsShowAndCloseAndTheirLoadAndShowAreReportedWithARunningCpmTotal()
+    // Also on a device whose locale writes decimals with a comma: the ad SDK's prices read and reported as they are.
+    [Theory]
+    [InlineData(null)]
+    [InlineData("de_DE.UTF-8")]
+    public void AdsShowAndCloseAndTheirLoadAndShowAreReportedWithARunningCpmTotal(string locale)
     {
         using (var server = new Server())
+        using (var game = GameRun.Start(server, null, locale))
         {
-            var output = GameRun.Play(server, null, "wait 3", "click NoviceRedPage.CloseBtnOnclick", "wait 2.5");
+            game.Send("wait 3", "click NoviceRedPage.CloseBtnOnclick", "wait 2.5");
+            var output = game.Finish();
             Assert.Contains("[AD] show splash", output);
             Assert.Contains("SplashAd CLOSE", output);
             Assert.Contains("[AD] load interstitial", output);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using FenvaDex.Union;
 using Game.Mgr;
 using Script.Mgr;
@@ -144,12 +145,16 @@ namespace Script.ADScript
                     Debug.Log(" ====>  信息流广告 加载回调:" + AdNetworkPlaformId + ", ecpm:" + preEcpm + ",  ritID:" + AdNetworkRitId);
                     inst.RequestID = Utils.GetStringMD5(DateTime.Now.Ticks.ToString());
                     HttpHandler.ReportCpm(inst.RequestID, ADAction.Load, ADPosition.FeedAd, (int) AdNetworkPlaformId,
-                        float.Parse(preEcpm));
+                        float.Parse(preEcpm, CultureInfo.InvariantCulture));
                     inst.feedAdStat = AdStat.Complete;
                     if (!inst._isHideFeed)
                     {
                         inst.ShowExpressFeedAd(inst.nowShowPosRatioForTop);
                     }
+                }
+                else
+                {
+                    inst.feedAdStat = AdStat.Error;
                 }
             }
 
@@ -182,7 +187,7 @@ namespace Script.ADScript
                 var preEcpm = inst.expressNativeAd.GetPreEcpm();
                 var AdNetworkPlaformId = inst.expressNativeAd.GetAdNetworkPlaformId();
                 HttpHandler.ReportCpm(inst.RequestID, ADAction.Show, ADPosition.FeedAd, (int) AdNetworkPlaformId,
-                    float.Parse(preEcpm));
+                    float.Parse(preEcpm, CultureInfo.InvariantCulture));
             }
 
             public void OnAdDismiss(int index)

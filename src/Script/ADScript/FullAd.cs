@@ -1,4 +1,5 @@
 using System.Runtime.CompilerServices;
+using System.Globalization;
 using FenvaDex.Union;
 using Game.Mgr;
 using Script.Mgr;
@@ -84,6 +85,10 @@ namespace Script.ADScript
                 AppMgr.Inst.ADOnShow();
                 ABUFullScreenVideoAd.ShowFullVideoAd(new FullScreenVideoAdInteractionCallback(this));
             }
+            else
+            {
+                closeAction?.Invoke();
+            }
         }
 
         private class FullScreenVideoAdInteractionCallback : ABUFullScreenVideoAdInteractionCallback
@@ -108,7 +113,7 @@ namespace Script.ADScript
                 var AdNetworkPlaformId = ABUFullScreenVideoAd.GetAdNetworkPlaformId();
                 Debug.Log(" ====>  全屏广告 展示回调:" + AdNetworkPlaformId + ", ecpm:" + preEcpm + ",  ritID:" + AdNetworkRitId);
                 HttpHandler.ReportCpm(inst.RequestID, ADAction.Show, ADPosition.FullAd, (int) AdNetworkPlaformId,
-                    float.Parse(preEcpm));
+                    float.Parse(preEcpm, CultureInfo.InvariantCulture));
             }
 
             public void OnAdVideoBarClick()
@@ -151,6 +156,8 @@ namespace Script.ADScript
             public void OnAdShowFailed(int errcode, string errorMsg)
             {
                 Debug.Log("<Unity Log>...OnAdShowFailed Errcode:" + errcode + ", errMsg:" + errorMsg);
+                inst.AdStat = AdStat.Error;
+                inst._closeAction?.Invoke();
                 AppMgr.Inst.ADClose();
             }
         }
@@ -179,7 +186,7 @@ namespace Script.ADScript
                 Debug.Log(" ====>  全屏广告 加载回调:" + AdNetworkPlaformId + ", ecpm:" + preEcpm + ",  ritID:" + AdNetworkRitId);
                 inst.RequestID = Utils.GetStringMD5(System.DateTime.Now.Ticks.ToString());
                 HttpHandler.ReportCpm(inst.RequestID, ADAction.Load, ADPosition.FullAd, (int) AdNetworkPlaformId,
-                    float.Parse(preEcpm));
+                    float.Parse(preEcpm, CultureInfo.InvariantCulture));
                 inst.AdStat = AdStat.Complete;
             }
 

@@ -1,3 +1,4 @@
+using System.Globalization;
 using FenvaDex.Union;
 using Game.Mgr;
 using Script.Mgr;
@@ -63,6 +64,10 @@ namespace Script.ADScript
             {
                 ABUInterstitialAd.ShowInteractionAd(new InterstitialAdInteractionCallback(this));
             }
+            else
+            {
+                closeAction?.Invoke();
+            }
         }
 
         #region p_AdSDK
@@ -98,7 +103,7 @@ namespace Script.ADScript
                 var AdNetworkPlaformId = ABUInterstitialAd.GetAdNetworkPlaformId();
                 Debug.Log(" ====>  插屏广告 展示回调:" + AdNetworkPlaformId + ", ecpm:" + preEcpm + ",  ritID:" + AdNetworkRitId);
                 HttpHandler.ReportCpm(inst.RequestID, ADAction.Show, ADPosition.InterstitialAd,
-                    (int) AdNetworkPlaformId, float.Parse(preEcpm));
+                    (int) AdNetworkPlaformId, float.Parse(preEcpm, CultureInfo.InvariantCulture));
                 inst.AdStat = AdStat.Null;
                 Debug.Log("<Unity Log>...Best 插屏广告 adnType:" + AdNetworkPlaformId + ", ecpm:" + preEcpm +
                           ",  ritID:" + AdNetworkRitId);
@@ -121,6 +126,7 @@ namespace Script.ADScript
             {
                 Debug.Log("<Unity Log>...OnAdShowFailed Errcode:" + errcode + ", errMsg:" + errorMsg);
                 inst.AdStat = AdStat.Error;
+                inst._closeAction?.Invoke();
             }
         }
 
@@ -147,7 +153,7 @@ namespace Script.ADScript
                 var AdNetworkPlaformId = ABUInterstitialAd.GetAdNetworkPlaformId();
                 inst.RequestID = Utils.GetStringMD5(System.DateTime.Now.Ticks.ToString());
                 HttpHandler.ReportCpm(inst.RequestID, ADAction.Load, ADPosition.InterstitialAd,
-                    (int) AdNetworkPlaformId, float.Parse(preEcpm));
+                    (int) AdNetworkPlaformId, float.Parse(preEcpm, CultureInfo.InvariantCulture));
                 inst.AdStat = AdStat.Complete;
             }
         }

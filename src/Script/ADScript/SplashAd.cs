@@ -1,3 +1,4 @@
+using System.Globalization;
 using FenvaDex.Union;
 using Game.Mgr;
 using Script.Mgr;
@@ -90,7 +91,7 @@ namespace Script.ADScript
                 onshow = true;
                 Debug.Log(" ====>  开屏广告 展示:" + AdNetworkPlaformId + ", ecpm:" + preEcpm + ",  ritID:" + AdNetworkRitId);
                 HttpHandler.ReportCpm(inst.RequestID, ADAction.Show, ADPosition.SplashAd, (int) AdNetworkPlaformId,
-                    float.Parse(preEcpm));
+                    float.Parse(preEcpm, CultureInfo.InvariantCulture));
                 if (isFirst)
                 {
                     MonoSingleton<SDKMgr>.Inst.UpdateUMengEvent("splash_show");
@@ -114,6 +115,7 @@ namespace Script.ADScript
             {
                 Debug.Log("<Unity Log>...SplashAd OnAdTimeOver");
                 if (isFlag) return;
+                closeAction?.Invoke();
                 onshow = false;
                 isFlag = true;
                 if (isFirst)
@@ -143,6 +145,7 @@ namespace Script.ADScript
             public void OnAdShowFailed(int errcode, string errorMsg)
             {
                 Debug.Log("<Unity Log>...OnAdShowFailed Errcode:" + errcode + ", errMsg:" + errorMsg);
+                OnAdClose();
             }
         }
 
@@ -183,7 +186,7 @@ namespace Script.ADScript
                 Debug.Log(" ====>  开屏广告 加载回调:" + AdNetworkPlaformId + ", ecpm:" + preEcpm + ",  ritID:" + AdNetworkRitId);
                 inst.RequestID = Utils.GetStringMD5(System.DateTime.Now.Ticks.ToString());
                 HttpHandler.ReportCpm(inst.RequestID, ADAction.Load, ADPosition.SplashAd, (int) AdNetworkPlaformId,
-                    float.Parse(preEcpm));
+                    float.Parse(preEcpm, CultureInfo.InvariantCulture));
                 if (isFirst)
                 {
                     loadedSplashCount += 1;
@@ -194,6 +197,7 @@ namespace Script.ADScript
             public void OnAdLoadTimeout()
             {
                 Debug.Log("<Unity Log>...OnAdLoadTimeout");
+                OnError(0, "load timeout");
             }
         }
     }

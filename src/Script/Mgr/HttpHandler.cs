@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using BestHTTP;
@@ -130,7 +131,7 @@ namespace Script.Mgr
             fieldDic.Add("version", Application.version);
             fieldDic.Add("adPosition", adPosition.ToString());
             fieldDic.Add("adNetworkPlatformId", adNetworkPlatformId.ToString());
-            fieldDic.Add("cpm", cpm.ToString("F"));
+            fieldDic.Add("cpm", cpm.ToString("F", CultureInfo.InvariantCulture));
             fieldDic.Add("appId", "1");
             float totalCpm = PlayerPrefs.GetFloat("totalCpm", 0);
            
@@ -139,7 +140,7 @@ namespace Script.Mgr
                 totalCpm = totalCpm + cpm;
             }
             PlayerPrefs.SetFloat("totalCpm", totalCpm);
-            fieldDic.Add("totalCpm", totalCpm.ToString());
+            fieldDic.Add("totalCpm", totalCpm.ToString(CultureInfo.InvariantCulture));
             fieldDic.Add("point", UserInfo.GetUserInfo().SurplusMoney.ToString());
             var regDate = PlayerPrefs.GetString("registerDate", "");
             if (string.IsNullOrEmpty(regDate))
