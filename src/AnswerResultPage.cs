@@ -96,28 +96,28 @@ public class AnswerResultPage : MonoBehaviourContext
 
         OpenPanel(1);
 
-        JudgmentBonus(int.Parse(reward));
+        JudgmentBonus(rewardValue);
     }
 
     private void JudgmentBonus(int reward)
     {
         int count = UserInfo.GetUserInfo().ContinuousCorrectAnswer;
         List<int> keys = ContinuousCorrectRatio.Keys.ToList();
-        int temp = -1;
+        int reachedStreak = -1;
         for (int i = 0; i < keys.Count - 1; i++)
         {
             if(keys[i] <= count && count < keys[i+1])
             {
-                temp = keys[i];
+                reachedStreak = keys[i];
             }
             else if (keys[i+1] <= count)
             {
-                temp = keys[i+1];
+                reachedStreak = keys[i+1];
             }
         }
         
-        Debug.Log(temp);
-        if (temp == -1)
+        Debug.Log(reachedStreak);
+        if (reachedStreak == -1)
         {
             AdditionText = null;
             return;
@@ -130,16 +130,16 @@ public class AnswerResultPage : MonoBehaviourContext
         }
 
 
-        float ratio = ContinuousCorrectRatio[temp];
-        int count1 = Mathf.CeilToInt(reward * (1-(1/(1+ratio))));
+        float ratio = ContinuousCorrectRatio[reachedStreak];
+        int bonus = Mathf.CeilToInt(reward * (1-(1/(1+ratio))));
         
-        if (count1 < 100)
+        if (bonus < 100)
         {
-            AdditionText = string.Format("连对<color=#ECB011> X{0} </color>加成<color=#ECB011> {1:P0}</color>（{2}金币）", count,ratio, count1);
+            AdditionText = string.Format("连对<color=#ECB011> X{0} </color>加成<color=#ECB011> {1:P0}</color>（{2}金币）", count,ratio, bonus);
         }
         else
         {
-            AdditionText = string.Format("连对<color=#ECB011> X{0} </color>加成<color=#ECB011> {1:P0}</color>（{2}元）", count,ratio, Utils.ToCNY(count1));
+            AdditionText = string.Format("连对<color=#ECB011> X{0} </color>加成<color=#ECB011> {1:P0}</color>（{2}元）", count,ratio, Utils.ToCNY(bonus));
         }
     }
     

@@ -48,17 +48,17 @@ public class AppMgr : MonoSingleton<AppMgr>
     {
     }
 
-    private void OnApplicationFocus(bool pauseStatus)
+    private void OnApplicationFocus(bool hasFocus)
     {
         if (isInit)
         {
-            Debug.Log(" 应用焦点变化 " + pauseStatus);
-            if (!pauseStatus && !isStartTimer)
+            Debug.Log(" 应用焦点变化 " + hasFocus);
+            if (!hasFocus && !isStartTimer)
             {
                 backTime = DateTime.Now;
                 isStartTimer = true;
             }
-            else if (isStartTimer & pauseStatus)
+            else if (isStartTimer & hasFocus)
             {
                 isStartTimer = false;
                 if (showingAd)
@@ -67,9 +67,9 @@ public class AppMgr : MonoSingleton<AppMgr>
                 }
                 else
                 {
-                    var totalSeconds = (DateTime.Now - backTime);
-                    Debug.Log(String.Format(" 满足热开屏条件 记录时间 {0} 当前时间 {1} 相差秒数 {2}", backTime.ToString("O"), DateTime.Now.ToString("O"), totalSeconds.TotalSeconds));
-                    if (totalSeconds.TotalSeconds >= 30)
+                    var elapsed = (DateTime.Now - backTime);
+                    Debug.Log(String.Format(" 满足热开屏条件 记录时间 {0} 当前时间 {1} 相差秒数 {2}", backTime.ToString("O"), DateTime.Now.ToString("O"), elapsed.TotalSeconds));
+                    if (elapsed.TotalSeconds >= 30)
                     {
                         SplashPage.Inst.OpenPanel();
                         AdMgr.Inst.HideFeedAd();

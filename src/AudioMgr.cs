@@ -47,7 +47,7 @@ public class AudioMgr : MonoSingleton<AudioMgr>
         }
     }
 
-    private IEnumerator WaitMusicLoading(int level, System.Action loacback)
+    private IEnumerator WaitMusicLoading(int level, System.Action loadBack)
     {
         while (!audioClipDic.ContainsKey(level))
         {
@@ -55,7 +55,7 @@ public class AudioMgr : MonoSingleton<AudioMgr>
         }
         AddLevelMusic(level);
         IsLoadDone = true;
-        loacback?.Invoke();
+        loadBack?.Invoke();
     }
 
     private void AddLevelMusic(int level)
@@ -91,9 +91,9 @@ public class AudioMgr : MonoSingleton<AudioMgr>
         }
         loadingLevel.Add(level);
         
-        DBMgr.MusicTable nowMusicDic = MonoSingleton<DBMgr>.Inst.GetLevelMusicTable(level);
+        DBMgr.MusicTable nowMusicTable = MonoSingleton<DBMgr>.Inst.GetLevelMusicTable(level);
         
-        new HTTPRequest(new Uri(HttpHandler.ResServerUrl + nowMusicDic.play_url), HTTPMethods.Get, (originalRequest, response) =>
+        new HTTPRequest(new Uri(HttpHandler.ResServerUrl + nowMusicTable.play_url), HTTPMethods.Get, (originalRequest, response) =>
         {
             if (response == null)
             {
@@ -106,11 +106,11 @@ public class AudioMgr : MonoSingleton<AudioMgr>
 
             if (response.StatusCode == 200 || response.StatusCode == 304)
             {
-                var _audioClip = AudioClipManager.Load(response.Data, AudioType.MPEG);
+                var audioClip = AudioClipManager.Load(response.Data, AudioType.MPEG);
 
-                audioClipDic.Add(level, _audioClip);
+                audioClipDic.Add(level, audioClip);
                 
-                Debug.Log(String.Format("问题音频加载完成 id {0} 描述 {1}", nowMusicDic.question_id, nowMusicDic.desc));
+                Debug.Log(String.Format("问题音频加载完成 id {0} 描述 {1}", nowMusicTable.question_id, nowMusicTable.desc));
             }
             else
             {

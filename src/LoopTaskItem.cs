@@ -8,7 +8,7 @@ public class LoopTaskItem : MonoBehaviour
 
     private int maxProgress = -1;
 
-    private int last;
+    private int remaining;
     
     private void Awake()
     {
@@ -43,8 +43,8 @@ public class LoopTaskItem : MonoBehaviour
             }
         }
         Progress.fillAmount = (float) UserInfo.GetUserInfo().CorrectAnswer / maxProgress;
-        last = maxProgress - UserInfo.GetUserInfo().CorrectAnswer;
-        Desc.text = string.Format("距离下次<color=red>提现</color>机会还差<color=red>{0}</color>道题", last);
+        remaining = maxProgress - UserInfo.GetUserInfo().CorrectAnswer;
+        Desc.text = string.Format("距离下次<color=red>提现</color>机会还差<color=red>{0}</color>道题", remaining);
     }
 
     // Update is called once per frame
@@ -55,6 +55,6 @@ public class LoopTaskItem : MonoBehaviour
 
     public void Onclick()
     {
-        Utils.ShowAndroidToast(string.Format("还差{0}道题即可提现", last));
+        Utils.ShowAndroidToast(string.Format("还差{0}道题即可提现", remaining));
     }
 }

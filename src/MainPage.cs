@@ -57,9 +57,9 @@ public class MainPage : MonoBehaviourContext
         Messenger<int>.AddListener("MSG_OpenRedStateChange",
             i =>
             {
-                var re = int.Parse(OpenRedDot);
-                re += i;
-                OpenRedDot = re.ToString();
+                var count = int.Parse(OpenRedDot);
+                count += i;
+                OpenRedDot = count.ToString();
             });
         
         Messenger<int>.AddListener("MSG_ChangeMainPage", i =>

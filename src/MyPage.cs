@@ -136,7 +136,7 @@ public class MyPage : MonoBehaviourContext
             WithdrawItemCollection.Clear();
             foreach (JToken item in Script.ConfigInfo.WithdrawParams)
             {
-                WithdrawItem withdrawI = new WithdrawItem();
+                WithdrawItem withdrawItem = new WithdrawItem();
                 string itemCode = item.Value<string>("uniqueCode");
                 bool access = item.Value<int>("access") == 1;
                 string money = item.Value<string>("money");
@@ -154,17 +154,17 @@ public class MyPage : MonoBehaviourContext
                     }
 
                 }
-                withdrawI.SetItem(imageIndex, itemCode, access, money, desc);
+                withdrawItem.SetItem(imageIndex, itemCode, access, money, desc);
                 if (UserInfo.GetUserInfo().CorrectAnswer >= 20)
                 {
-                    withdrawI.SetHide(false);
+                    withdrawItem.SetHide(false);
                 }
                 else
                 {
-                    withdrawI.SetHide(true);
+                    withdrawItem.SetHide(true);
                 }
-                withdrawI.OnItemClick = WithdrawItemClick;
-                WithdrawItemCollection.Add(withdrawI);
+                withdrawItem.OnItemClick = WithdrawItemClick;
+                WithdrawItemCollection.Add(withdrawItem);
             }
             //自动选择
             for (int i = 0; i < WithdrawItemCollection.Count; i++)
@@ -196,9 +196,9 @@ public class MyPage : MonoBehaviourContext
         Dictionary<int, MyTaskOpportunityItem.ItemData> dic = global::MyTaskOpportunityItem.GetLastDic();
         if (dic.Count>0)
         {
-            foreach (var KVP in dic)
+            foreach (var pair in dic)
             {
-                AddOpportunityTask(KVP.Value.type, KVP.Value.reward, KVP.Value.lastTimer, KVP.Key);
+                AddOpportunityTask(pair.Value.type, pair.Value.reward, pair.Value.lastTimer, pair.Key);
             }
         }
         

@@ -30,13 +30,13 @@ public class RedAnimationPage : MonoSingleton<RedAnimationPage>
     {
         for (int i = 0; i < 28; i++)
         {
-            CreatAnimation(i%2==0? 1:-1);
+            CreateAnimation(i%2==0? 1:-1);
             yield return new WaitForSeconds(0.03f);
         }
     }
 
 
-    public void CreatAnimation(int Symbol)//大于0右边小于左边
+    public void CreateAnimation(int Symbol)//大于0右边小于左边
     {
         var item = Instantiate(this.RedItem, OffsetGo.transform);
         //球的飞行总时间

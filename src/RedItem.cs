@@ -24,12 +24,12 @@ public class RedItem : MonoBehaviour
     // 1 可打开
     // 2 状态切换
     // 3 已领取
-    public void InitRed(int redId, int type, int allCount, int allTimer, int Timer)
+    public void InitRed(int redId, int type, int allCount, int allTimer, int countdown)
     {
         SetRed(type);
         if (type == 2)
         {
-            StartTimer(Timer);
+            StartTimer(countdown);
         }
         this.AllTimer = allTimer;
         this.AllCount = allCount;

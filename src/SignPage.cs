@@ -55,7 +55,7 @@ public class SignPage : MonoBehaviourContext
         OffsetActive = false;
         Inst = this;
     }
-    private bool isFirstOpen;
+    private bool hasOpened;
 
     public void OpenPanel(System.Action closeAction)
     {
@@ -65,7 +65,7 @@ public class SignPage : MonoBehaviourContext
             closeAction?.Invoke();
             return;
         }
-        if (isFirstOpen)
+        if (hasOpened)
         {
             closeAction?.Invoke();
             return;
@@ -78,9 +78,9 @@ public class SignPage : MonoBehaviourContext
                 UserInfo.GetUserInfo().SurplusMoney = token.Value<int>("point");
             });
         }
-        var todyReward = Script.SignInfo.SignTaskList[Script.SignInfo.ContinuityDays-1].Value<int>("point");
+        var todayReward = Script.SignInfo.SignTaskList[Script.SignInfo.ContinuityDays-1].Value<int>("point");
 
-        GoldCountText = Utils.FilterPoint(UserInfo.GetUserInfo().SurplusMoney,0,todyReward).ToString();
+        GoldCountText = Utils.FilterPoint(UserInfo.GetUserInfo().SurplusMoney,0,todayReward).ToString();
         SignDay = Script.SignInfo.ContinuityDays;
         ContinueSignDay = Script.SignInfo.ContinuityDays.ToString();
         SetHeadImage();
@@ -92,7 +92,7 @@ public class SignPage : MonoBehaviourContext
             CloseBtnActive = true;
         });
         _closeAction = closeAction;
-        isFirstOpen = true;
+        hasOpened = true;
     }
 
 

@@ -37,7 +37,7 @@ public class TaskPage : MonoBehaviourContext
     List<int> questionPointsArray = new List<int> { 0, 100, 200, 500 };
     List<int> pointsArray = new List<int> { 5000, 3000, 1500, 500 };
     List<int> maxProgressList = new List<int>();
-    int creatItmeCount;
+    int createdItemCount;
 
     void Awake()
     {
@@ -54,7 +54,7 @@ public class TaskPage : MonoBehaviourContext
         {
             for (int i = 0; i < TaskItemCollection.Count; i++)
             {
-                TaskItemCollection.GetItem(i).UpdataReward();
+                TaskItemCollection.GetItem(i).UpdateReward();
             }
         });
 
@@ -119,23 +119,23 @@ public class TaskPage : MonoBehaviourContext
     {
         if (TaskItemCollection.Count < 13)
         {
-            int tempMaxProgress = maxProgressList.Last();
+            int lastMaxProgress = maxProgressList.Last();
             int index = 0;
 
             for (int i = 0; i < questionArray.Count - 1; i++)
             {
-                if (questionArray[i] < tempMaxProgress && questionArray[i + 1] > tempMaxProgress)
+                if (questionArray[i] < lastMaxProgress && questionArray[i + 1] > lastMaxProgress)
                 {
                     index = i;
                 }
-                else if (questionArray[i + 1] <= tempMaxProgress)
+                else if (questionArray[i + 1] <= lastMaxProgress)
                 {
                     index = i + 1;
                 }
             }
 
             int addTimes = timesArray[index];
-            int newMaxProgress = tempMaxProgress + addTimes;
+            int newMaxProgress = lastMaxProgress + addTimes;
 
             maxProgressList.Add(newMaxProgress);
 
@@ -170,11 +170,11 @@ public class TaskPage : MonoBehaviourContext
     /// <returns></returns>
     bool JudgeOpportunity()
     {
-        creatItmeCount++;
+        createdItemCount++;
 
-        if (creatItmeCount >= 3)
+        if (createdItemCount >= 3)
         {
-            creatItmeCount = 0;
+            createdItemCount = 0;
             return true;
         }
 
@@ -189,7 +189,7 @@ public class TaskPage : MonoBehaviourContext
         }
 
         TaskItem millionItem = new TaskItem();
-        int nowMoney = UserInfo.GetUserInfo().CorrectAnswer;
+        int correctAnswer = UserInfo.GetUserInfo().CorrectAnswer;
 
         millionItem.RewardCountText = "×100万金币";
         millionItem.SetReward(-1);
@@ -197,7 +197,7 @@ public class TaskPage : MonoBehaviourContext
         millionItem.TitleText = "答题瓜分<color=red>100</color>万金币";
         millionItem.DesTextActive = true;
 
-        millionItem.SetProgress(nowMoney, 1000);
+        millionItem.SetProgress(correctAnswer, 1000);
 
         return millionItem;
     }
@@ -340,10 +340,10 @@ public class TaskPage : MonoBehaviourContext
         {
             originalReward = reward;
 
-            UpdataReward();
+            UpdateReward();
         }
 
-        public void UpdataReward()
+        public void UpdateReward()
         {
             if (originalReward != -1)
             {

@@ -10,11 +10,11 @@ public class UserInfo
     {
         if (Inst == null)
         {
-            var getStr = PlayerPrefs.GetString("UserInfo", "");
+            var savedJson = PlayerPrefs.GetString("UserInfo", "");
 
-            if (!string.IsNullOrEmpty(getStr))
+            if (!string.IsNullOrEmpty(savedJson))
             {
-                Inst = JsonConvert.DeserializeObject<UserInfo>(getStr);
+                Inst = JsonConvert.DeserializeObject<UserInfo>(savedJson);
             }
             else
             {

@@ -19,7 +19,7 @@ public class WXLoginPage : MonoSingleton<WXLoginPage>
     {
         OffsetGo.SetActive(false);
 
-        toggle.onValueChanged.AddListener((bool arg0) => { toggleIsOn = arg0; });
+        toggle.onValueChanged.AddListener((bool isOn) => { toggleIsOn = isOn; });
     }
 
     protected override void Release()

@@ -19,16 +19,16 @@ namespace Script
             WXAppid = json.Value<string>("appid");
             NewGiftMoney = json.Value<float>("newGiftMoney");
 
-            var countdownPara = json.Value<JToken>("pointReduceParams");
-            Utils.pointArray = countdownPara.Value<JArray>("pointArray").ToObject<List<long>>();
-            Utils.timesArray = countdownPara.Value<JArray>("timesArray").ToObject<List<float>>();
+            var pointReduceParams = json.Value<JToken>("pointReduceParams");
+            Utils.pointArray = pointReduceParams.Value<JArray>("pointArray").ToObject<List<long>>();
+            Utils.timesArray = pointReduceParams.Value<JArray>("timesArray").ToObject<List<float>>();
 
             WithdrawParams = json.Value<JArray>("withdrawParams");
             WithdrawCountList = new List<string>();
             foreach (var item in WithdrawParams)
             {
-                var count = item.Value<string>("money");
-                WithdrawCountList.Add(count);
+                var money = item.Value<string>("money");
+                WithdrawCountList.Add(money);
             }
 
             if (!string.IsNullOrEmpty(WXAppid))

@@ -68,7 +68,7 @@ namespace Script.ADScript
 
         #endregion
 
-        private int nowLoadWtidth;
+        private int nowLoadWidth;
         private int nowLoadHeight;
 
         public void LoadExpressNativeAd(int loadWidth, int loadHeight)
@@ -81,7 +81,7 @@ namespace Script.ADScript
                 .SetExpressViewAcceptedSize(loadWidth, loadHeight)
                 .SetAdCount(1)
                 .Build();
-            nowLoadWtidth = loadWidth;
+            nowLoadWidth = loadWidth;
             nowLoadHeight = loadHeight;
             ABUNativeAd.LoadNativeAd(nativeAdUnit, new FeedAdListener(this));
             feedAdStat = AdStat.Loading;
@@ -96,7 +96,7 @@ namespace Script.ADScript
             this.nowShowPosRatioForTop = nowShowPosRatioForTop;
             if (feedAdStat == AdStat.Complete)
             {
-                var width = Mathf.CeilToInt(nowLoadWtidth * Screen.width / 350f);
+                var width = Mathf.CeilToInt(nowLoadWidth * Screen.width / 350f);
                 var yShowPosition = Screen.height * nowShowPosRatioForTop;
                 expressNativeAd.ShowNativeAd(0, width, Mathf.CeilToInt(yShowPosition));
             }

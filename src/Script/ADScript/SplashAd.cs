@@ -67,7 +67,7 @@ namespace Script.ADScript
         private class SplashAdInteractionListener : ABUSplashAdInteractionListener
         {
             public SplashAd inst;
-            private bool isFlag;
+            private bool isClosed;
             private bool isFirst;
             
             private System.Action closeAction;
@@ -101,10 +101,10 @@ namespace Script.ADScript
             public void OnAdSkip()
             {
                 Debug.Log("<Unity Log>...SplashAd skip");
-                if (isFlag) return;
+                if (isClosed) return;
                 closeAction?.Invoke();
                 onshow = false;
-                isFlag = true;
+                isClosed = true;
                 if (isFirst)
                 {
                     inst.LoadAndShowExpressSplashAdCool();
@@ -114,10 +114,10 @@ namespace Script.ADScript
             public void OnAdTimeOver()
             {
                 Debug.Log("<Unity Log>...SplashAd OnAdTimeOver");
-                if (isFlag) return;
+                if (isClosed) return;
                 closeAction?.Invoke();
                 onshow = false;
-                isFlag = true;
+                isClosed = true;
                 if (isFirst)
                 {
                     inst.LoadAndShowExpressSplashAdCool();
@@ -127,10 +127,10 @@ namespace Script.ADScript
             public void OnAdClose()
             {
                 Debug.Log("<Unity Log>...SplashAd CLOSE");
-                if (isFlag) return;
+                if (isClosed) return;
                 closeAction?.Invoke();
                 onshow = false;
-                isFlag = true;
+                isClosed = true;
                 if (isFirst)
                 {
                     inst.LoadAndShowExpressSplashAdCool();
