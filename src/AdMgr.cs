@@ -1,4 +1,3 @@
-using System.Runtime.ConstrainedExecution;
 using FenvaDex.Union;
 using Common;
 using Script;

@@ -105,7 +105,7 @@ public class MainPage : MonoBehaviourContext
     }
     private void WithdrawalOnclick()
     {
-        BottomPage.Inst.ChangeMainPage(new object[]{3});
+        BottomPage.Inst.ChangeMainPage(3);
     }
 
     public void CashAnimation()

@@ -193,7 +193,7 @@ public class MyPage : MonoBehaviourContext
                 Destroy(oTasks[i].gameObject);
             }
         }
-        Dictionary<int, MyTaskOpportunityItem.ItemData> dic = global::MyTaskOpportunityItem.GetLastDic();
+        Dictionary<int, MyTaskOpportunityItem.ItemData> dic = MyTaskOpportunityItem.GetLastDic();
         if (dic.Count>0)
         {
             foreach (var pair in dic)

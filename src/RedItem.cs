@@ -67,7 +67,7 @@ public class RedItem : MonoBehaviour
 
     private void StartTimer(int timer)
     {
-        Timer _timer = Timer.Register(timer, () =>
+        Timer.Register(timer, () =>
         {
             SetRed(1);
         }, f =>

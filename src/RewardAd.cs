@@ -139,8 +139,6 @@ public class RewardAd
     {
         public void OnViewRenderFail(int code, string message)
         {
-            string warn = "code : " + code + "--message = " + message;
-            
             AdStat = AdStat.Error;
             AppMgr.Inst.ADClose();
             OtherAction?.Invoke("RenderFail");

@@ -322,7 +322,7 @@ public class TaskPage : MonoBehaviourContext
         public void SetProgress(int nowProgress, int maxProgress)
         {
             MaxProgress = maxProgress;
-            Progress = (nowProgress * 1f / maxProgress * 1f);
+            Progress = nowProgress * 1f / maxProgress;
 
             ProgressCountText = string.Format("<color=red>{0}</color>/{1}", nowProgress, maxProgress);
 

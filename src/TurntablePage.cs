@@ -70,7 +70,7 @@ public class TurntablePage : MonoSingleton<TurntablePage>
         {
             int countDown = Mathf.CeilToInt(timer - f);
             DecsText.text = "每次提现机会，均可随机抽取一次提现金额本次提现机会即将消失，剩余时间" + Utils.IntToTime(countDown);
-        }, true, false, false, null);
+        }, true);
     }
 
     public void Draw()

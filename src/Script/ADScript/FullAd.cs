@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using System.Globalization;
 using FenvaDex.Union;
 using Game.Mgr;
@@ -102,7 +101,6 @@ namespace Script.ADScript
 
             public void OnViewRenderFail(int code, string message)
             {
-                var errorMessage = "code : " + code + "--message = " + message;
             }
 
             public void OnAdShow()

@@ -227,7 +227,6 @@ namespace Script.Mgr
         public static void ReceiveRedPacketPoint(Action<JToken> callBack, Action errorCallBack)
         {
             string url = "/point/receiveRedPacketPoint";
-            Dictionary<string, string> fieldDic = new Dictionary<string, string>();
             PostRequest(url, null, callBack, errorCallBack);
 
         }
