@@ -382,7 +382,7 @@ namespace Assets.SimpleAudioLibrary
             if (source.channels == 1)
             {
                 inputs.Add(data);
-                outputs.Add(new float[(int)(frequency * source.length)]);
+                outputs.Add(new float[length]);
             }
             else
             {
@@ -390,8 +390,8 @@ namespace Assets.SimpleAudioLibrary
                 inputs.Add(new float[source.samples]);
                 inputs.Add(new float[source.samples]);
 
-                outputs.Add(new float[(int)(frequency * source.length)]);
-                outputs.Add(new float[(int)(frequency * source.length)]);
+                outputs.Add(new float[length]);
+                outputs.Add(new float[length]);
 
                 // Splits interleaved stereo: even indices go to the left array and odd ones to the
                 // right, at position i/2.

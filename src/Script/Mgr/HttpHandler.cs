@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using BestHTTP;
+using Game.Mgr;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Script;
@@ -135,7 +136,7 @@ namespace Script.Mgr
             fieldDic.Add("appId", "1");
             float totalCpm = PlayerPrefs.GetFloat("totalCpm", 0);
            
-            if (requestType == 2)
+            if (requestType == ADAction.Show)
             {
                 totalCpm = totalCpm + cpm;
             }
