@@ -6,7 +6,7 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// Jobs 2, 3, 4, 21 and 22 through the host and the server stand-in.
+// Right and wrong answers, doubled rewards, the first-answer hint and the loading page, through the host and the server stand-in.
 public class AnswerTests
 {
     private static readonly GameRun.Question Q1 = GameRun.Questions[0], Q2 = GameRun.Questions[1], Q6 = GameRun.Questions[5];
@@ -169,7 +169,7 @@ public class StreakBonusTests
     }
 }
 
-// The question audio's download (jobs 2 and 22), with the game's AudioMgr driven in this process against the server stand-in.
+// The question audio's download, with the game's AudioMgr driven in this process against the server stand-in.
 [Collection("InProcess")]
 public class QuestionAudioTests
 {

@@ -11,7 +11,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 23 (the audio library), job 24 (curved text) and the rules they and the server protocol rest on, in-process.
+// The audio library, curved text and the rules they and the server protocol rest on, in-process.
 [Collection("InProcess")]
 public class AudioTests
 {

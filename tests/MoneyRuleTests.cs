@@ -9,7 +9,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The rules under jobs 5, 10 and 12, with the game's components driven in this process.
+// The rules under red packets, tasks and withdrawal chances, with the game's components driven in this process.
 [Collection("InProcess")]
 public class MoneyRuleTests
 {

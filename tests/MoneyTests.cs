@@ -1,7 +1,7 @@
 using System.Text.RegularExpressions;
 using Xunit;
 
-// Jobs 5, 9, 10, 11, 12: red packets, novice withdrawal, tasks, withdraw, withdrawal chances and the turntable.
+// Red packets, novice withdrawal, tasks, withdraw, withdrawal chances and the turntable.
 public class MoneyTests
 {
     // Answers the questions of levels from..to-1 right, closing each win panel once the server has answered.

@@ -1,7 +1,7 @@
 using System.Text.RegularExpressions;
 using Xunit;
 
-// Jobs 6, 7 and 8 through the host and the server stand-in.
+// The reward page, the daily sign-in and the novice red packet, through the host and the server stand-in.
 public class RewardTests
 {
     [Fact]

@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 13-20 and 25 through the host and the server stand-in.
+// WeChat binding, settings, feedback, tabs, network failure, hot splash, ads, bullet comments and the no-ads mode, through the host and the server stand-in.
 public class ServiceTests
 {
     private static string PlayerId(Server server) => Regex.Match(server.Output, @"GET /answer/head_(\d+)\.png").Groups[1].Value;
@@ -193,7 +193,7 @@ public class ServiceTests
     }
 }
 
-// The agreement branch of WeChat binding (job 13): the second panel is a plain object the host's show does not print.
+// The agreement branch of WeChat binding: the second panel is a plain object the host's show does not print.
 [Collection("InProcess")]
 public class WXLoginPageTests
 {
