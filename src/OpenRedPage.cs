@@ -36,9 +36,9 @@ public class OpenRedPage : MonoSingleton<OpenRedPage>
             int countdown = -1;
             if (state == 2)
             {
-                System.DateTime timeTmp = Utils.TimeStampToDateTime(redItem.Value<long>("countdown"));
-                Debug.Log(" 服务器计时 " + timeTmp.ToString("O"));
-                countdown = (int)(timeTmp - System.DateTime.Now).TotalSeconds;
+                System.DateTime countdownEnd = Utils.TimeStampToDateTime(redItem.Value<long>("countdown"));
+                Debug.Log(" 服务器计时 " + countdownEnd.ToString("O"));
+                countdown = (int)(countdownEnd - System.DateTime.Now).TotalSeconds;
             }
             item.InitRed(i+1,state,countMax,intervalCountdown, countdown);
         }

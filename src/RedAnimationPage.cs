@@ -45,8 +45,8 @@ public class RedAnimationPage : MonoSingleton<RedAnimationPage>
         Vector3 P1 = MidPosCalc(Symbol);
         Vector3 P0 = OffsetGo.transform.position;
         Vector3 P2 = ToPosRTF.transform.position;
-        var tmpQua = Quaternion.Euler(0, 0, Random.Range(-180, 180));
-        item.rotation = tmpQua;
+        var startRotation = Quaternion.Euler(0, 0, Random.Range(-180, 180));
+        item.rotation = startRotation;
         item.localScale = new Vector3(0.8f,0.8f,0.8f);
         Timer.Register(duration, () =>
             {
@@ -55,7 +55,7 @@ public class RedAnimationPage : MonoSingleton<RedAnimationPage>
             f =>
             {
                 var t = f / duration;
-                item.rotation = Quaternion.Lerp(tmpQua, Quaternion.identity, t);
+                item.rotation = Quaternion.Lerp(startRotation, Quaternion.identity, t);
                 item.transform.position = Bezier_2(P0, P1, P2, t);
                 if (t > 0.5F)
                 {
